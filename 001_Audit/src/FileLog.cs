@@ -19,12 +19,11 @@ namespace Audit {
 		}
 
 		public static void Log (String msg) {
-			// An empty name falls back to the executing assembly path with .dll or .exe swapped
-			// for .log; Replace hits every match, so a folder containing ".exe" is rewritten too.
+			// An empty name falls back to the executing assembly path with its extension swapped
+			// for .log; the folders stay as they are.
 			if (logFile == String.Empty) {
 				logFile = Assembly.GetExecutingAssembly ().Location;
-				logFile = logFile.Replace (".dll", ".log");
-				logFile = logFile.Replace (".exe", ".log");
+				logFile = Path.ChangeExtension (logFile, ".log");
 			}
 			FileInfo fInfo = new FileInfo (logFile);
 			if (fInfo.Exists) {

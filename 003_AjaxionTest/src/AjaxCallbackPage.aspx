@@ -1,0 +1,1 @@
+<%@ Page language="c#" Codebehind="AjaxCallbackPage.aspx.cs" AutoEventWireup="false" Inherits="AjaxionTest.AjaxCallbackPage" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="c#" Codebehind="AjaxCallbackWs.asmx.cs" Class="AjaxionTest.AjaxCallbackWs" %>

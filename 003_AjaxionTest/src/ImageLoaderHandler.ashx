@@ -1,0 +1,1 @@
+<%@ WebHandler Language="c#" Codebehind="ImageLoaderHandler.ashx.cs" Class="AjaxionTest.ImageLoaderHandler" %>

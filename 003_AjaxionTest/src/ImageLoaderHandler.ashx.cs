@@ -1,0 +1,23 @@
+using System;
+using System.Configuration;
+using System.Web;
+
+namespace AjaxionTest
+{
+	/// <summary>
+	/// Answers the ImageLoaderHandler.ashx?imageFile=... URL that GetImageBinary hands to the browser
+	/// </summary>
+	public class ImageLoaderHandler : IHttpHandler
+	{
+		public bool IsReusable
+		{
+			get { return true; }
+		}
+
+		public void ProcessRequest(HttpContext context)
+		{
+			Audit.FileLog.LogFileName = ConfigurationSettings.AppSettings["logFileName"];
+			AjaxCallbackWs.GetImageBinary(context);
+		}
+	}
+}
