@@ -51,6 +51,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NothingWrittenAfterConsumeEventReachesTheBrowser()
+		{
+			HttpContext context = Context("");
+			Ending(() => new AjaxionEventConsumer(context, "ev", "text/xml").ConsumeEvent("<data/>"));
+			context.Response.Write("rest of the page");
+			context.Response.Flush();
+			Assert.Equal("<data/>", output.ToString());
+		}
+
+		[Fact]
 		public void ConsumeEventWritesOnlyTheBytesWithTheFormat()
 		{
 			HttpContext context = Context("");
