@@ -10,10 +10,8 @@
 				document.getElementById('image').src = text;
 			}
 
-			function GetImageBinary(text)
-			{
-				document.getElementById('image').src = text;
-			}
+			// GetImageBinary's answer is a URL too: the image handler's.
+			var GetImageBinary = GetImageUrl;
 		</script>
 	</HEAD>
 	<body>
