@@ -131,6 +131,7 @@ namespace Tests
 		public void GetXmlHtmlAnswersATableOfTheChildren()
 		{
 			Assert.Contains("<TR><TD>1</TD><TD>2</TD></TR></TABLE>", Get("AjaxCallbackWs.asmx/GetXmlHtml?xmlTest=" + Uri.EscapeDataString("<r><a>1</a><b>2</b></r>")));
+			Assert.Contains("<TR><TD>&lt;b&gt;1&lt;/b&gt;</TD></TR>", Get("AjaxCallbackWs.asmx/GetXmlHtml?xmlTest=" + Uri.EscapeDataString("<r><a>&lt;b&gt;1&lt;/b&gt;</a></r>")));
 			Assert.Equal("Receive data here.", Post("AjaxCallbackWs.asmx/GetXmlHtml"));
 		}
 

@@ -63,7 +63,7 @@ namespace AjaxionTest
 				else
 					key = "imageUrl";
 
-				Ajaxion.AjaxionEventConsumer consumer = new Ajaxion.AjaxionEventConsumer(Context, key, "image/GIF");
+				Ajaxion.AjaxionEventConsumer consumer = new Ajaxion.AjaxionEventConsumer(Context, key, "text/plain");
 				consumer.ConsumeEvent("images/" + consumer.Parameters);
 			}
 
@@ -85,7 +85,7 @@ namespace AjaxionTest
 
 			try
 			{
-				Ajaxion.AjaxionEventConsumer consumer = new Ajaxion.AjaxionEventConsumer(Context, "imageBina", "image/GIF");
+				Ajaxion.AjaxionEventConsumer consumer = new Ajaxion.AjaxionEventConsumer(Context, "imageBina", "text/plain");
 				string fileName = Server.MapPath(@"images\" + consumer.Parameters);
 				string url = "ImageLoaderHandler.ashx?imageFile=" + fileName;
 
@@ -216,7 +216,7 @@ namespace AjaxionTest
 				for (int i = 0; i < xDoc.FirstChild.ChildNodes.Count; i++)
 				{
 					node = xDoc.FirstChild.ChildNodes[i];
-					sb.AppendFormat("<TD>{0}</TD>", node.InnerText); 
+					sb.AppendFormat("<TD>{0}</TD>", HttpUtility.HtmlEncode(node.InnerText)); 
 				}
 				sb.Append("</TR></TABLE>");
 
@@ -242,22 +242,23 @@ namespace AjaxionTest
 				if (!fullPath.StartsWith(imagesDir, StringComparison.OrdinalIgnoreCase))
 					throw new Exception("Unexpected image file...");
 
-				Bitmap bitmap = new Bitmap(fullPath);
-				MemoryStream stream = new MemoryStream();
+				using (Bitmap bitmap = new Bitmap(fullPath))
+				using (MemoryStream stream = new MemoryStream())
+				{
+					if (fileName.LastIndexOf(".gif", StringComparison.OrdinalIgnoreCase) > 0)
+						bitmap.Save(stream, ImageFormat.Gif);
+					else if (fileName.LastIndexOf(".jpg", StringComparison.OrdinalIgnoreCase) > 0)
+						bitmap.Save(stream, ImageFormat.Jpeg);
+					else if (fileName.LastIndexOf(".png", StringComparison.OrdinalIgnoreCase) > 0)
+						bitmap.Save(stream, ImageFormat.Png);
+					else if (fileName.LastIndexOf(".bmp", StringComparison.OrdinalIgnoreCase) > 0)
+					    bitmap.Save(stream, ImageFormat.Bmp);
+					else 
+						throw new Exception("Unexpected image format...");
 
-				if (fileName.LastIndexOf(".gif") > 0)
-					bitmap.Save(stream, ImageFormat.Gif);
-				else if (fileName.LastIndexOf(".jpg") > 0)
-					bitmap.Save(stream, ImageFormat.Jpeg);
-				else if (fileName.LastIndexOf(".png") > 0)
-					bitmap.Save(stream, ImageFormat.Png);
-				else if (fileName.LastIndexOf(".bmp") > 0)
-				    bitmap.Save(stream, ImageFormat.Bmp);
-				else 
-					throw new Exception("Unexpected image format...");
-
-				byte[] bytes = stream.ToArray();
-				context.Response.BinaryWrite(bytes);
+					byte[] bytes = stream.ToArray();
+					context.Response.BinaryWrite(bytes);
+				}
 			}
 
 			catch(Exception ex)
@@ -353,10 +354,8 @@ namespace AjaxionTest
 
 				finally
 				{
-					if (workThread != null)
-						workThread.Abort();
-
-					workThread = null; // Give resources back to the GC
+					// Let go of this thread's own reference only: a newer worker may stand there by now
+					Interlocked.CompareExchange(ref workThread, null, Thread.CurrentThread); // Give resources back to the GC
 				}
 			}
 
