@@ -38,9 +38,9 @@ namespace Tests
 		private static string FindFolder()
 		{
 			DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!File.Exists(Path.Combine(dir.FullName, "003_AjaxionTest", "site.sh")))
+			while (!File.Exists(Path.Combine(dir.FullName, "AjaxionTest", "site.sh")))
 				dir = dir.Parent;
-			return Path.Combine(dir.FullName, "003_AjaxionTest");
+			return Path.Combine(dir.FullName, "AjaxionTest");
 		}
 	}
 
