@@ -149,7 +149,7 @@ namespace AjaxionTest
 
 				if (level < ThreadingTest.MaxLevel && !ThreadingTest.IsWorkDone)
 				{
-					int show = Convert.ToInt32(maxShow * level / 100);
+					int show = maxShow * level / ThreadingTest.MaxLevel;
 					if (show == 0)
 						show = 1;
 
@@ -346,9 +346,8 @@ namespace AjaxionTest
 					// Catch from thread abortion
 				}
 				
-				catch(Exception ex)
+				catch(Exception)
 				{
-					string msg = ex.Message;
 					done = false;
 				}
 
