@@ -79,7 +79,7 @@ namespace Ajaxion
 			contextHttp.Response.Flush();
 			// End stops the rest of the page from running, so nothing after a ConsumeEvent call
 			// executes. Under Mono its abort is sometimes lost in the caller's catch and the page
-			// runs on (seen), so what it writes after the event's data is suppressed.
+			// runs on, so what it writes after the event's data is suppressed.
 			contextHttp.Response.SuppressContent = true;
 			contextHttp.Response.End();
 		}

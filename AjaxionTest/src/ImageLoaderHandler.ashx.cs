@@ -19,7 +19,7 @@ namespace AjaxionTest
 			Audit.FileLog.LogFileName = ConfigurationSettings.AppSettings["logFileName"];
 			AjaxCallbackWs.GetImageBinary(context);
 			// Ended here as the web methods end their events: under fastcgi-mono-server4 an empty
-			// answer that the pipeline ends by itself sometimes lost its headers (seen: 502).
+			// answer that the pipeline ends by itself sometimes loses its headers, and nginx answers 502.
 			context.Response.End();
 		}
 	}
